@@ -20,7 +20,7 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.GarveRa
         public static TaskInfo ImportProject(Stream fileStream)
         {
             // Only a null root task yields null; any parsed root returns a tree.
-            if (ReadTask(new Project(fileStream).RootTask, out TaskInfo task) == false)
+            if (!ReadTask(new Project(fileStream).RootTask, out TaskInfo task))
                 return null;
             return task;
         }
