@@ -86,10 +86,9 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.GarveRa
                         // A resource without a name is keyed by the empty string, so all unnamed
                         // resources share one total.
                         var resourceName = resource.Get<string>(Rsc.Name) ?? string.Empty;
-                        long estimatedWorkDuration = 0L;
                         // A missing key leaves the value at zero, so the first assignment starts
                         // the sum; e.g. 8h then 4h for one name stores 12h in ticks.
-                        taskInfo.AssignedStaff.TryGetValue(resourceName, out estimatedWorkDuration);
+                        taskInfo.AssignedStaff.TryGetValue(resourceName, out long estimatedWorkDuration);
                         taskInfo.AssignedStaff[resourceName] = estimatedWorkDuration + assignmentWork.TimeSpan.Ticks;
                     }
                 }
